@@ -11,13 +11,15 @@ public class RuleTests {
 		return p.game.levelData[level - 1];
 	}
 
+	// Solved about 1.5 to 3 s after the wait begins: at 28, 17, 13 and 32 s.
 	[Fact]
 	public void StarsGoByTimeAndABetterEarlierResultIsKept() {
 		Player p = Play.Start(Play.Saved(3, 3, 3));
-		Assert.Equal(2, SolveLevel(p, 4, 20));
-		Assert.Equal(3, SolveLevel(p, 4, 0));
-		Assert.Equal(3, SolveLevel(p, 4, 20));
-		Assert.Equal(1, SolveLevel(p, 5, 31));
+		Assert.Equal(2, SolveLevel(p, 4, 26));
+		Assert.Equal(2, SolveLevel(p, 4, 15));
+		Assert.Equal(3, SolveLevel(p, 4, 11));
+		Assert.Equal(3, SolveLevel(p, 4, 15));
+		Assert.Equal(1, SolveLevel(p, 5, 30));
 	}
 
 	[Fact]
