@@ -101,8 +101,12 @@ namespace UnityEngine {
 			Engine.objects.Add(this);
 		}
 
+		// As in the engine, a destroyed object's transform can no longer be reached.
 		public Transform transform {
-			get { return (Transform)components[0]; }
+			get {
+				if (destroyed) throw new System.InvalidOperationException("The object " + name + " has been destroyed");
+				return (Transform)components[0];
+			}
 		}
 
 		public GameObject gameObject {
@@ -297,7 +301,14 @@ namespace UnityEngine {
 			}
 			Coroutine other = waitFor as Coroutine;
 			if ((waitFor == null && frame == Engine.frame) || Engine.time < until || (other != null && !other.done)) return;
-			if (!routine.MoveNext()) {
+			try {
+				if (!routine.MoveNext()) {
+					done = true;
+					return;
+				}
+			} catch (System.Exception e) {
+				// An error ends this coroutine only, and is logged, as in the engine.
+				System.Console.Error.WriteLine(e.Message);
 				done = true;
 				return;
 			}
@@ -361,10 +372,10 @@ namespace UnityEngine {
 		}
 
 		internal static void Kill(GameObject go) {
+			foreach (Transform child in go.transform.children) Kill(child.gameObject);
 			go.destroyed = true;
 			objects.Remove(go);
 			foreach (Component c in go.components) c.destroyed = true;
-			foreach (Transform child in go.transform.children) Kill(child.gameObject);
 		}
 
 		static void Call(MonoBehaviour b, string method) {

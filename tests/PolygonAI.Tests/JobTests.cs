@@ -68,6 +68,10 @@ public class JobTests {
 		Vector3 r = Play.Picture(p).eulerAngles;
 		Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(0, r.x)), 4.9f, 10);
 		Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(180, r.y)), 4.9f, 10);
+		// Back to the menu while help still turns the picture: the next level still counts and solves.
+		p.Run("tap help", "wait 0.2", "tap back", "wait 2", "tap level 5", "wait 3");
+		Play.Solve(p);
+		Assert.Contains("texts: Well Done | 0′ 0", p.View());
 	}
 
 	[Fact]

@@ -774,7 +774,7 @@ public class PolygonObject : MonoBehaviour
         while (time < 1)
         {
             time += Time.deltaTime;
-            polyImage.transform.rotation = Quaternion.Slerp(startAnimAngle, helpAngle, time);
+            if (polyImage != null) polyImage.transform.rotation = Quaternion.Slerp(startAnimAngle, helpAngle, time);
             yield return null;
         }
         animateHelp = false;
