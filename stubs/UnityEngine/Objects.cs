@@ -109,10 +109,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public GameObject gameObject {
-			get { return this; }
-		}
-
 		public bool activeInHierarchy {
 			get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
 		}

@@ -50,7 +50,7 @@ public class LevelBtn : MonoBehaviour
 		}
 		if (gameController.levelData [id] == -1) {
 			int group = id / gameController.levelPackSize;
-			gameController.ShowMoreStars((int)gameController.separatorScript [group - 1].targetStars - gameController.GetStarCount(group));
+			gameController.ShowMoreStars(gameController.separatorScript [group - 1].targetStars - gameController.GetStarCount(group));
 		} else {
 			objImage.GetComponent<MeshRenderer>().material = gameController.defaultObjectMaterial;
 			gameController.StartLevel (id);

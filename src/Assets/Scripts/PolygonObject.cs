@@ -222,7 +222,7 @@ public class PolygonObject : MonoBehaviour
             menuBtns[i] = Instantiate(levelBtnPrefab,
                                 Vector3.zero,
                                 Quaternion.Euler(0, 0, 0),
-                                btnsParent) as GameObject;
+                                btnsParent);
             menuBtnsScript[i] = menuBtns[i].GetComponent<LevelBtn>();
             menuBtnsScript[i].SetId(i, resourceObjects[i] as GameObject, this, levelData[i]);
 
@@ -237,7 +237,7 @@ public class PolygonObject : MonoBehaviour
                 goSep = Instantiate(separatorPrefab,
                 Vector3.zero,
                 Quaternion.Euler(0, 0, 0),
-                btnsParent) as GameObject;
+                btnsParent);
                 goSep.transform.localPosition = new Vector3(0, yDist + index - 240, -5);
                 index -= 60;
                 separatorScript.Add(goSep.GetComponent<Separator>());
@@ -249,7 +249,7 @@ public class PolygonObject : MonoBehaviour
         menuMaxY = Mathf.Abs(menuBtns[menuBtns.Length - 1].transform.localPosition.y + (bMaxY - y));
         menuMinY = 0;
         resultText.gameObject.SetActive(false);
-        objResultStars.gameObject.SetActive(false);
+        objResultStars.SetActive(false);
     }
 
     void UpdateGold()
@@ -457,7 +457,7 @@ public class PolygonObject : MonoBehaviour
         btnMenu.SetActive(false);
         btnTheme.SetActive(true);
         resultText.gameObject.SetActive(false);
-        objResultStars.gameObject.SetActive(false);
+        objResultStars.SetActive(false);
         btnHelp.SetActive(false);
         yield return StartCoroutine(FadeOut(.7f));
     }
@@ -721,7 +721,7 @@ public class PolygonObject : MonoBehaviour
             }
             yield return null;
         }
-        objResultStars.gameObject.SetActive(true);
+        objResultStars.SetActive(true);
         yield return new WaitForSeconds(.3f);
         if (preset == 1) effectMaterial.color = presetColor2[preset];
 
