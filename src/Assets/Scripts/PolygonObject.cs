@@ -131,7 +131,7 @@ public class PolygonObject : MonoBehaviour
             StartCoroutine(ShowGame(false));
         }
 
-        txtColor2[1].text = LocalizationManager.i.GetText("NEXT") + " >";
+        txtColor2[1].text = LocalizationManager.i.GetText(LString.NEXT) + " >";
     }
 
     public void NextPreset()
@@ -227,7 +227,7 @@ public class PolygonObject : MonoBehaviour
             menuBtnsScript[i].SetId(i, resourceObjects[i] as GameObject, this, levelData[i]);
 
             menuBtns[i].transform.localPosition = new Vector3(xDist, yDist + index, -5);
-            if (i % 12 == 11 && i < menuBtns.Length - 1)
+            if (i % levelPackSize == levelPackSize - 1 && i < menuBtns.Length - 1)
             {
                 int p = i / levelPackSize + 1;
 
@@ -254,12 +254,12 @@ public class PolygonObject : MonoBehaviour
 
     void UpdateGold()
     {
-        for (int i = 0; i < menuBtnsScript.Length / 12; i++)
+        for (int i = 0; i < menuBtnsScript.Length / levelPackSize; i++)
         {
             bool gold = true;
-            for (int j = 0; j < 12; j++)
+            for (int j = 0; j < levelPackSize; j++)
             {
-                if (levelData[i * 12 + j] != 3)
+                if (levelData[i * levelPackSize + j] != 3)
                 {
                     gold = false;
                     break;
@@ -267,9 +267,9 @@ public class PolygonObject : MonoBehaviour
             }
             if (gold)
             {
-                for (int j = 0; j < 12; j++)
+                for (int j = 0; j < levelPackSize; j++)
                 {
-                    menuBtnsScript[i * 12 + j].SetGold();
+                    menuBtnsScript[i * levelPackSize + j].SetGold();
                 }
             }
         }
@@ -1043,7 +1043,7 @@ public class PolygonObject : MonoBehaviour
 
     public void ShowMoreStars(int value)
     {
-        txtColor2[5].text = LocalizationManager.i.GetText("MORE_STARS").Replace("[X]", value + "");
+        txtColor2[5].text = LocalizationManager.i.GetText(LString.MORE_STARS).Replace("[X]", value + "");
         objMoreStars.SetActive(true);
     }
 
