@@ -836,9 +836,7 @@ public class PolygonObject : MonoBehaviour
         float scale = polyImage.transform.localScale.x;
         while (time < 1)
         {
-            float rnd = 0.03f;
-
-            time += rnd;
+            time += 0.03f;
             if (time > 1) time = 1;
             if (polyImage != null) polyImage.transform.localScale = scale * Vector3.one * time;
             if (level == 2)
